@@ -1,0 +1,185 @@
+namespace Garsalin.Xrm.Sdk.Query {
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Runtime.Serialization", "4.0.0.0")]
+    [System.Runtime.Serialization.DataContractAttribute(Name="ColumnSet", Namespace="http://schemas.microsoft.com/xrm/2011/Contracts")]
+    public class ColumnSet : object, System.ComponentModel.INotifyPropertyChanged {
+        
+        private bool AllColumnsField;
+        
+        private System.Collections.ObjectModel.ObservableCollection<string> ColumnsField;
+        
+        private System.ComponentModel.PropertyChangedEventHandler propertyChangedHandler;
+        
+        public ColumnSet() {
+            this.ColumnsField = new System.Collections.ObjectModel.ObservableCollection<string>();
+        }
+        
+        public ColumnSet(params string[] columns) {
+            this.Columns = new System.Collections.ObjectModel.ObservableCollection<string>(columns);
+        }
+        
+        public ColumnSet(bool allColumns) {
+            this.AllColumnsField = allColumns;
+            ColumnSet col = this;
+            col.ColumnsField = new System.Collections.ObjectModel.ObservableCollection<string>();
+            col.ColumnsField.Add(allColumns.ToString());
+
+        }
+        
+        [System.Runtime.Serialization.DataMemberAttribute()]
+        public bool AllColumns {
+            get {
+                return this.AllColumnsField;
+            }
+            set {
+                if ((this.AllColumnsField.Equals(value) == false)) {
+                    this.AllColumnsField = value;
+                    this.RaisePropertyChanged("AllColumns");
+                }
+            }
+        }
+        
+        [System.Runtime.Serialization.DataMemberAttribute()]
+        public System.Collections.ObjectModel.ObservableCollection<string> Columns {
+            get {
+                return this.ColumnsField;
+            }
+            set {
+                if ((object.ReferenceEquals(this.ColumnsField, value) != true)) {
+                    this.ColumnsField = value;
+                    this.RaisePropertyChanged("Columns");
+                }
+            }
+        }
+        
+        public event System.ComponentModel.PropertyChangedEventHandler PropertyChanged {
+            add {
+                System.ComponentModel.PropertyChangedEventHandler handler = this.propertyChangedHandler;
+                System.ComponentModel.PropertyChangedEventHandler handler2;
+                do {
+                    handler2 = handler;
+                    System.ComponentModel.PropertyChangedEventHandler handler3 = ((System.ComponentModel.PropertyChangedEventHandler)(System.Delegate.Combine(handler2, value)));
+                    handler = System.Threading.Interlocked.CompareExchange(ref this.propertyChangedHandler, handler3, handler2);
+                }
+                    while (!object.ReferenceEquals(handler, handler2));
+            }
+            remove {
+                System.ComponentModel.PropertyChangedEventHandler handler = this.propertyChangedHandler;
+                System.ComponentModel.PropertyChangedEventHandler handler2;
+                do {
+                    handler2 = handler;
+                    System.ComponentModel.PropertyChangedEventHandler handler3 = ((System.ComponentModel.PropertyChangedEventHandler)(System.Delegate.Remove(handler2, value)));
+                    handler = System.Threading.Interlocked.CompareExchange(ref this.propertyChangedHandler, handler3, handler2);
+                }
+                    while (!object.ReferenceEquals(handler, handler2));
+            }
+        }
+        
+        protected void RaisePropertyChanged(string propertyName) {
+            System.ComponentModel.PropertyChangedEventHandler propertyChanged = this.propertyChangedHandler;
+            if ((propertyChanged != null)) {
+                propertyChanged(this, new System.ComponentModel.PropertyChangedEventArgs(propertyName));
+            }
+        }
+    }
+    
+    [System.Runtime.Serialization.DataContractAttribute(Name="FilterExpression", Namespace="http://schemas.microsoft.com/xrm/2011/Contracts")]
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Runtime.Serialization", "4.0.0.0")]
+    public class FilterExpression : object, System.ComponentModel.INotifyPropertyChanged {
+        
+        private System.Collections.ObjectModel.ObservableCollection<ConditionExpression> ConditionsField;
+        
+        private LogicalOperator FilterOperatorField;
+        
+        private System.Collections.ObjectModel.ObservableCollection<FilterExpression> FiltersField;
+        
+        private System.ComponentModel.PropertyChangedEventHandler propertyChangedHandler;
+        
+        public FilterExpression() {
+            this.ConditionsField = new System.Collections.ObjectModel.ObservableCollection<ConditionExpression>();
+        }
+        
+        public FilterExpression(LogicalOperator logicalOperator) {
+            FilterOperator = logicalOperator;
+            Filters = new System.Collections.ObjectModel.ObservableCollection<FilterExpression>();
+            Conditions = new System.Collections.ObjectModel.ObservableCollection<ConditionExpression>();
+        }
+        
+        public void AddFilter(FilterExpression filterAddressLine) {
+            if (this.Filters == null) {
+                this.FiltersField = new System.Collections.ObjectModel.ObservableCollection<FilterExpression>();
+            }
+            this.Filters.Add(filterAddressLine);
+        }
+        
+        [System.Runtime.Serialization.DataMemberAttribute()]
+        public System.Collections.ObjectModel.ObservableCollection<ConditionExpression> Conditions {
+            get {
+                return this.ConditionsField;
+            }
+            set {
+                if ((object.ReferenceEquals(this.ConditionsField, value) != true)) {
+                    this.ConditionsField = value;
+                    this.RaisePropertyChanged("Conditions");
+                }
+            }
+        }
+        
+        [System.Runtime.Serialization.DataMemberAttribute()]
+        public LogicalOperator FilterOperator {
+            get {
+                return this.FilterOperatorField;
+            }
+            set {
+                if ((this.FilterOperatorField.Equals(value) == false)) {
+                    this.FilterOperatorField = value;
+                    this.RaisePropertyChanged("FilterOperator");
+                }
+            }
+        }
+        
+        [System.Runtime.Serialization.DataMemberAttribute()]
+        public System.Collections.ObjectModel.ObservableCollection<FilterExpression> Filters {
+            get {
+                return this.FiltersField;
+            }
+            set {
+                if ((object.ReferenceEquals(this.FiltersField, value) != true)) {
+                    this.FiltersField = value;
+                    this.RaisePropertyChanged("Filters");
+                }
+            }
+        }
+        
+        public event System.ComponentModel.PropertyChangedEventHandler PropertyChanged {
+            add {
+                System.ComponentModel.PropertyChangedEventHandler handler = this.propertyChangedHandler;
+                System.ComponentModel.PropertyChangedEventHandler handler2;
+                do {
+                    handler2 = handler;
+                    System.ComponentModel.PropertyChangedEventHandler handler3 = ((System.ComponentModel.PropertyChangedEventHandler)(System.Delegate.Combine(handler2, value)));
+                    handler = System.Threading.Interlocked.CompareExchange(ref this.propertyChangedHandler, handler3, handler2);
+                }
+                    while (!object.ReferenceEquals(handler, handler2));
+            }
+            remove {
+                System.ComponentModel.PropertyChangedEventHandler handler = this.propertyChangedHandler;
+                System.ComponentModel.PropertyChangedEventHandler handler2;
+                do {
+                    handler2 = handler;
+                    System.ComponentModel.PropertyChangedEventHandler handler3 = ((System.ComponentModel.PropertyChangedEventHandler)(System.Delegate.Remove(handler2, value)));
+                    handler = System.Threading.Interlocked.CompareExchange(ref this.propertyChangedHandler, handler3, handler2);
+                }
+                    while (!object.ReferenceEquals(handler, handler2));
+            }
+        }
+        
+        protected void RaisePropertyChanged(string propertyName) {
+            System.ComponentModel.PropertyChangedEventHandler propertyChanged = this.propertyChangedHandler;
+            if ((propertyChanged != null)) {
+                propertyChanged(this, new System.ComponentModel.PropertyChangedEventArgs(propertyName));
+            }
+        }
+    }
+}

@@ -1,4 +1,5 @@
-using Microsoft.Practices.Unity;
+using Unity;
+using Unity.Lifetime;
 using ServiceLocation;
 
 namespace ServiceLocation.Silverlight.Unity
@@ -15,11 +16,9 @@ namespace ServiceLocation.Silverlight.Unity
             return unityContainer.Resolve<T>();
         }
 
-        public System.Type Get(System.Type type)
+        public object Get(System.Type type)
         {
-            // Casts the resolved object to System.Type, so this only succeeds when the container
-            // returns a Type object for the requested type.
-            return (System.Type)unityContainer.Resolve(type);
+            return unityContainer.Resolve(type);
         }
 
         public T Get<T>(string key)

@@ -75,9 +75,9 @@ namespace ICP_Components.Plugins
                         string RequestStatus = "Success";
                         Acknowledgement[] resRes = icp.SendICPComposite(RequestPlan);
                         // Only the first acknowledgement in the returned array is read. Code 202
-                        // is the sole value treated as success; any other code is logged as a
-                        // failure, but the caller is still told "Success" further down. An empty
-                        // array throws here and is handled by the general catch.
+                        // is the sole value treated as success; any other code is logged and
+                        // reported to the caller as a failure. An empty array throws here and is
+                        // handled by the general catch.
                         if (resRes[0].System.Event.Code == 202)
                         {
                             icp_log["icp_logtype"] = new OptionSetValue(802460000);
@@ -96,7 +96,8 @@ namespace ICP_Components.Plugins
                         icp_log["icp_name"] = "SendICPComposite : " + RequestStatus + ", VA Case Id:" + icp_log["icp_recordid"] + ", StartDate:" + icp_log["icp_startdatetime"];
                         Guid log_id = service.Create(icp_log);
 
-                        context.OutputParameters["StatusDescription"] = "Success";
+                        context.OutputParameters["Status"] = RequestStatus == "Success" ? 0 : 1;
+                        context.OutputParameters["StatusDescription"] = RequestStatus;
 
                     }
                     catch (System.Web.Services.Protocols.SoapException ex)
@@ -996,9 +997,6 @@ namespace ICP_Components.Plugins
                 icp_transfer["icp_datevalcassigned"] = Convert.ToDateTime(DateTime.Now);
 
                 icp_transfer["icp_datereceived"] = Convert.ToDateTime(DateTime.Now);
-                // icp_visn_lookup is first given a DateTime value; it is replaced by a va_visn
-                // reference only when a VISN is found below.
-                icp_transfer["icp_visn_lookup"] = Convert.ToDateTime(DateTime.Now);
                 if (ICPEntity.Contains("va_fcmtclientid"))
                     icp_transfer["icp_client_transfer"] = new EntityReference("contact", ((EntityReference)ICPEntity["va_fcmtclientid"]).Id);
                 if (ICPEntity.Contains("icp_case"))

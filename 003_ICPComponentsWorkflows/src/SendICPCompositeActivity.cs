@@ -171,8 +171,8 @@ namespace ICP_Components.Workflows
                     logEntity["icp_name"] = "SendICPComposite : Failure, VA Case Id:" + logEntity["icp_recordid"] + ", StartDate:" + logEntity["icp_startdatetime"];
                     var logEntityID = service.Create(logEntity);
 
-                    context.OutputParameters["Status"] = "Fail";
-                    context.OutputParameters["StatusDescription"] = "Failed, You can find details in Log entry";
+                    Status.Set(executionContext, "Fail");
+                    StatusDescription.Set(executionContext, "Failed, You can find details in Log entry");
                 }
                 catch (Exception ex)
                 {
@@ -186,8 +186,7 @@ namespace ICP_Components.Workflows
                     logEntity["icp_name"] = "SendICPComposite : Failure, VA Case Id:" + logEntity["icp_recordid"] + ", StartDate:" + logEntity["icp_startdatetime"];
                     var logEntityID = service.Create(logEntity);
 
-                    // The exception object itself is passed as the description.
-                    StatusDescription.Set(executionContext, ex);
+                    StatusDescription.Set(executionContext, ex.Message);
                     Status.Set(executionContext, "Fail");
 
 
@@ -494,9 +493,7 @@ namespace ICP_Components.Workflows
                     {
                         var coloumns = new ColumnSet("firstname", "lastname");
                         var casecontact = service.Retrieve("contact", ((EntityReference)icpActInfo["icp_casecontact"]).Id, coloumns);
-                        // First and last names are joined with no separator, so "Ann" and "Lee"
-                        // become "AnnLee".
-                        goalActivity[i].RESPONSIBLE_CONTACT = (string)casecontact["firstname"] + (string)casecontact["lastname"];
+                        goalActivity[i].RESPONSIBLE_CONTACT = (string)casecontact["firstname"] + " " + (string)casecontact["lastname"];
                     }
                     // When an activity has both a case contact and an employee, the employee name
                     // overwrites the contact name.

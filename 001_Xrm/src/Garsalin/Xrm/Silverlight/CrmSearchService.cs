@@ -4,9 +4,9 @@ namespace Garsalin.Xrm.Silverlight
     using System.Collections.Generic;
     using System.ComponentModel;
     using System.Windows.Data;
-    using Microsoft.Xrm.Sdk;
-    using Microsoft.Xrm.Sdk.Messages;
-    using Microsoft.Xrm.Sdk.Query;
+    using Garsalin.Xrm.Sdk;
+    using Garsalin.Xrm.Sdk.Messages;
+    using Garsalin.Xrm.Sdk.Query;
     using System.Windows;
     using System.Collections;
     using System.Collections.ObjectModel;

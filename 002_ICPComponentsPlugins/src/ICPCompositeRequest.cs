@@ -224,7 +224,8 @@ namespace ICP_Components.Plugins
                                     // ICPEntity, both of which are loaded in the column set above.
                                     SetTransfer(context, Plan, strZalteLio_EDPIN_id, icp_log, ICPEntity);
 
-                                    context.OutputParameters["StatusDescription"] = "Success";
+                                    if ((int)context.OutputParameters["Status"] == 0)
+                                        context.OutputParameters["StatusDescription"] = "Success";
                                 }
                                 else
                                 {
@@ -361,12 +362,14 @@ namespace ICP_Components.Plugins
 
         /// <summary>
         /// Resolves a picklist label to its numeric value by a case-insensitive match against the
-        /// user-localized label. It returns 0 when nothing matches, and callers treat 0 as "do not
-        /// set". A null optionsetText throws at ToLower, and the caller's catch handles it.
+        /// user-localized label. It returns 0 when nothing matches or the label is null, and callers
+        /// treat 0 as "do not set".
         /// </summary>
         private int getOptionSetValue(string entityName, string attributeName, string optionsetText)
         {
             int value = 0;
+            if (optionsetText == null)
+                return value;
             RetrieveAttributeRequest retrieveAttributeRequest = new RetrieveAttributeRequest();
             retrieveAttributeRequest.EntityLogicalName = entityName;
             retrieveAttributeRequest.LogicalName = attributeName;

@@ -166,9 +166,9 @@ namespace ICP_Components.Workflows
                     logEntity["icp_enddatetime"] = DateTime.Now;
 
 
-                    // icp_recordid and icp_startdatetime are read from the log entity. If the
-                    // failure came before they were set, these lookups throw inside the catch.
-                    logEntity["icp_name"] = "SendICPComposite : Failure, VA Case Id:" + logEntity["icp_recordid"] + ", StartDate:" + logEntity["icp_startdatetime"];
+                    // icp_recordid and icp_startdatetime read as empty when the failure came before
+                    // they were set.
+                    logEntity["icp_name"] = "SendICPComposite : Failure, VA Case Id:" + logEntity.GetAttributeValue<string>("icp_recordid") + ", StartDate:" + logEntity.GetAttributeValue<DateTime?>("icp_startdatetime");
                     var logEntityID = service.Create(logEntity);
 
                     Status.Set(executionContext, "Fail");
@@ -183,7 +183,7 @@ namespace ICP_Components.Workflows
                     logEntity["icp_xml"] = xml;
 
 
-                    logEntity["icp_name"] = "SendICPComposite : Failure, VA Case Id:" + logEntity["icp_recordid"] + ", StartDate:" + logEntity["icp_startdatetime"];
+                    logEntity["icp_name"] = "SendICPComposite : Failure, VA Case Id:" + logEntity.GetAttributeValue<string>("icp_recordid") + ", StartDate:" + logEntity.GetAttributeValue<DateTime?>("icp_startdatetime");
                     var logEntityID = service.Create(logEntity);
 
                     StatusDescription.Set(executionContext, ex.Message);

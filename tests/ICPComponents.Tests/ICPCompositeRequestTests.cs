@@ -70,6 +70,7 @@ namespace ICPComponents.Tests
             Assert.Equal("12 Oak Street", run.Created("icp_dodcontactinformation").Single()["icp_mailingaddress_zaltelio"]);
             Entity goal = run.Created("icp_icpgoal").Single();
             Assert.Equal(802460000, goal.GetAttributeValue<OptionSetValue>("icp_status").Value);
+            Assert.False(goal.Contains("icp_outcome"));
             Assert.Equal(goal.Id, run.Created("icp_icpactivity").Single().GetAttributeValue<EntityReference>("icp_icpactivitiesid").Id);
             Assert.Equal(new[] { "Eve Park", "Gus Tan" }, run.Created("icp_caremanagementteammember").Select(m => (string)m["icp_name"]));
             Assert.Equal("gus.tan@partner.example.org", run.Created("va_poc").Single()["va_email"]);
@@ -112,6 +113,7 @@ namespace ICPComponents.Tests
             var outputs = run.Action("GetICPComposite", "icp_icp", IcpRun.BobIcp);
 
             Assert.Equal(1, outputs["Status"]);
+            Assert.StartsWith("Failed due to VA does not have related Domain Housing", (string)outputs["StatusDescription"]);
             Assert.Empty(run.Created("icp_icpgoal"));
             Assert.Contains(run.Created("icp_log"), l => ((string)l["icp_details"]).Contains("Domain Housing"));
             Assert.Single(run.Created("icp_transfer"));

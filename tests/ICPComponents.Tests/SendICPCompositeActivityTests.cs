@@ -37,6 +37,16 @@ namespace ICPComponents.Tests
         }
 
         [Fact]
+        public void AMalformedIdFailsAndLogs()
+        {
+            var outputs = run.Workflow("icp_icp", "not-a-guid");
+
+            Assert.Equal("Fail", outputs["Status"]);
+            Assert.Equal(run.Log()["icp_details"], outputs["StatusDescription"]);
+            Assert.Equal(802460001, run.Log().GetAttributeValue<OptionSetValue>("icp_logtype").Value);
+        }
+
+        [Fact]
         public void AnUnreachablePartnerFailsWithItsMessage()
         {
             run.PartnerUnreachable();

@@ -149,6 +149,14 @@ public class LazyLoadedPagedCollectionView<T> : ICollectionView, IPagedCollectio
 
     private void OnSearchCompleted(object sender, RunWorkerCompletedEventArgs e)
     {
+        // A failed search leaves the page on show as it was.
+        if (e.Error != null)
+        {
+            _isPageChanging = false;
+            OnPropertyChanged("IsPageChanging");
+            return;
+        }
+
         var result = (LoadResult<T>)e.Result;
         _items = new List<T>(result.Items);
         _totalItemCount = result.TotalRecords;

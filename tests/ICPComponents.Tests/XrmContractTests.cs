@@ -55,6 +55,15 @@ namespace ICPComponents.Tests
         }
 
         [Fact]
+        public void AnAllColumnsSetNamesNoColumn()
+        {
+            var columns = RoundTrip(new ColumnSet(true));
+
+            Assert.True(columns.AllColumns);
+            Assert.Empty(columns.Columns);
+        }
+
+        [Fact]
         public void RetrievedRecordsConvertToTheTypedEntityWithTheirLabels()
         {
             var record = new Entity { Id = Guid.NewGuid(), LogicalName = "account" };

@@ -92,7 +92,8 @@ namespace Garsalin.Xrm.Silverlight
 
         /// <summary>
         /// Paging and sort order are read from Records on every call. IsBusy stays true until
-        /// results arrive, including while a fetch conversion runs.
+        /// results or an error arrive, including while a fetch conversion runs. A server error
+        /// is reported through SearchCompleted as its Error.
         /// </summary>
         public void SearchAsync()
         {
@@ -111,7 +112,16 @@ namespace Garsalin.Xrm.Silverlight
                 };
                 _service.BeginExecute(request, delegate(IAsyncResult asyncResult)
                 {
-                    var response = (FetchXmlToQueryExpressionResponse)_service.EndExecute(asyncResult);
+                    FetchXmlToQueryExpressionResponse response;
+                    try
+                    {
+                        response = (FetchXmlToQueryExpressionResponse)_service.EndExecute(asyncResult);
+                    }
+                    catch (Exception ex)
+                    {
+                        ReportError(ex);
+                        return;
+                    }
                     // Server callbacks arrive off the UI thread, so the rerun goes through the
                     // dispatcher.
                     Deployment.Current.Dispatcher.BeginInvoke(() =>
@@ -188,7 +198,16 @@ namespace Garsalin.Xrm.Silverlight
             // Any other QueryBase is sent unchanged, with no paging or ordering added.
             _service.BeginRetrieveMultiple(_queryExpression, new AsyncCallback(delegate(IAsyncResult asyncResult)
             {
-                var crmResults = _service.EndRetrieveMultiple(asyncResult);
+                EntityCollection crmResults;
+                try
+                {
+                    crmResults = _service.EndRetrieveMultiple(asyncResult);
+                }
+                catch (Exception ex)
+                {
+                    ReportError(ex);
+                    return;
+                }
                 var records = new LoadResult<T>();
                 records.Items = (IEnumerable<T>)crmResults.ConvertTo<T>();
                 Deployment.Current.Dispatcher.BeginInvoke(() =>
@@ -214,6 +233,18 @@ namespace Garsalin.Xrm.Silverlight
                         }
                     });
             }), null);
+        }
+
+        private void ReportError(Exception error)
+        {
+            Deployment.Current.Dispatcher.BeginInvoke(() =>
+                {
+                    IsBusy = false;
+                    if (this.SearchCompleted != null)
+                    {
+                        this.SearchCompleted(this, new RunWorkerCompletedEventArgs(null, error, false));
+                    }
+                });
         }
 
         public void CancelAsync()

@@ -173,6 +173,7 @@ namespace Garsalin.Xrm.Silverlight
                 // An index of -1 means the source gave no position, and such adds are ignored.
                 if (e.NewStartingIndex > -1)
                 {
+                    int index = e.NewStartingIndex;
                     foreach (var entity in e.NewItems)
                     {
                         var tabitem = new TabItem();
@@ -189,7 +190,7 @@ namespace Garsalin.Xrm.Silverlight
 
                         tabitem.DataContext = entity;
 
-                        this.Items.Insert(e.NewStartingIndex, tabitem);
+                        this.Items.Insert(index++, tabitem);
                     }
                 }
             }

@@ -22,7 +22,6 @@ namespace Garsalin.Xrm.Sdk.Query {
             this.AllColumnsField = allColumns;
             ColumnSet col = this;
             col.ColumnsField = new System.Collections.ObjectModel.ObservableCollection<string>();
-            col.ColumnsField.Add(allColumns.ToString());
 
         }
         

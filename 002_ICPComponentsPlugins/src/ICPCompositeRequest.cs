@@ -16,11 +16,11 @@ namespace ICP_Components.Plugins
     {
         /// <summary>
         /// The organization service is held in a field so the private helpers can reach it without
-        /// passing it around. It is replaced at the start of every Execute call, so a single plugin
-        /// instance shared across concurrent calls would have its calls overwrite each other's
-        /// service.
+        /// passing it around. It is set at the start of every Execute call and kept per thread, so
+        /// concurrent calls on one cached plugin instance each keep their own service.
         /// </summary>
-        private IOrganizationService service = null;
+        [ThreadStatic]
+        private static IOrganizationService service = null;
 
         public void Execute(IServiceProvider serviceProvider)
         {
@@ -104,9 +104,9 @@ namespace ICP_Components.Plugins
                     {
                         icp_log["icp_logtype"] = new OptionSetValue(802460001);
                         icp_log["icp_enddatetime"] = DateTime.Now;
-                        // ex.Detail is the SOAP fault detail node. Its inner text is what gets
-                        // recorded as the failure details.
-                        icp_log["icp_details"] = ex.Detail.InnerText;
+                        // The SOAP fault detail's inner text is recorded as the failure details;
+                        // the message stands in when the fault has no detail.
+                        icp_log["icp_details"] = ex.Detail != null ? ex.Detail.InnerText : ex.Message;
                         icp_log["icp_enddatetime"] = DateTime.Now;
                         icp_log["icp_name"] = "SendICPComposite : Failure, VA Case Id:" + icp_log["icp_recordid"] + ", StartDate:" + icp_log["icp_startdatetime"];
                         Guid log_id = service.Create(icp_log);
@@ -239,7 +239,7 @@ namespace ICP_Components.Plugins
                                     icp_log["icp_logtype"] = new OptionSetValue(802460001);
                                     if (Plan == null)
                                         icp_log["icp_details"] = "Recieved ICP XML is empty/ZALTELIO CaseID is null";
-                                    else if (Plan == null && Plan.ICP_GOALS == null)
+                                    else if (Plan.ICP_GOALS == null)
                                         icp_log["icp_details"] = "Recieved Goals are empty";
 
                                     icp_log["icp_name"] = "GetICPComposite: Failure, EDIPI: " + icp_log["icp_recordid"];
@@ -249,7 +249,7 @@ namespace ICP_Components.Plugins
                                     // any details set just above.
                                     if (obj2.Acknowledgement != null)
                                     {
-                                        icp_log["icp_details"] = obj2.Acknowledgement.ToString();
+                                        icp_log["icp_details"] = GetXMLFromObject(obj2.Acknowledgement);
                                     }
 
                                     context.OutputParameters["Status"] = 1;
@@ -479,8 +479,7 @@ namespace ICP_Components.Plugins
         }
 
         /// <summary>
-        /// Only members matching the role filter are queried. The array is sized to the number of
-        /// matches, but only index 0 is filled, so any further entries are sent as null.
+        /// Only members matching the role filter are queried, and each match fills its own entry.
         /// </summary>
         private ZALTELIO_ICP_WS.CMT_MEMBER[] GetCMTInfo(Guid icpid)
         {
@@ -493,51 +492,51 @@ namespace ICP_Components.Plugins
 
             DataCollection<Entity> CMTEntities = service.RetrieveMultiple(Query).Entities;
             ZALTELIO_ICP_WS.CMT_MEMBER[] CMTMembers = new ZALTELIO_ICP_WS.CMT_MEMBER[CMTEntities.Count];
-            if (CMTEntities.Count > 0)
+            for (int i = 0; i < CMTEntities.Count; i++)
             {
-                Entity CMTEntity = CMTEntities[0];
-                CMTMembers[0] = new ZALTELIO_ICP_WS.CMT_MEMBER();
+                Entity CMTEntity = CMTEntities[i];
+                CMTMembers[i] = new ZALTELIO_ICP_WS.CMT_MEMBER();
                 if (CMTEntity.Contains("icp_cmtrole"))
-                    CMTMembers[0].ROLE_TITLE = CMTEntity.FormattedValues["icp_cmtrole"];
+                    CMTMembers[i].ROLE_TITLE = CMTEntity.FormattedValues["icp_cmtrole"];
 
                 if (CMTEntity.Contains("icp_phone"))
-                    CMTMembers[0].PHONE = (string)CMTEntity["icp_phone"];
+                    CMTMembers[i].PHONE = (string)CMTEntity["icp_phone"];
 
                 if (CMTEntity.Contains("icp_email"))
-                    CMTMembers[0].EMAIL = (string)CMTEntity["icp_email"];
+                    CMTMembers[i].EMAIL = (string)CMTEntity["icp_email"];
 
                 // The member type is compared by its display label. Renaming a label in CRM would
-                // silently skip the name lookup. Reading the formatted value throws if the member
-                // type is not set.
-                if (CMTEntity.FormattedValues["icp_membertype"] == "FCMT User")
+                // silently skip the name lookup, and a member without a type gets no name.
+                string memberType = CMTEntity.FormattedValues.Contains("icp_membertype") ? CMTEntity.FormattedValues["icp_membertype"] : null;
+                if (memberType == "FCMT User")
                 {
                     Entity UserEntity = service.Retrieve("systemuser", ((EntityReference)CMTEntity["icp_employee"]).Id, new ColumnSet(new string[] { "firstname", "lastname" }));
                     if (UserEntity.Contains("firstname"))
-                        CMTMembers[0].FIRST_NAME = (string)UserEntity["firstname"];
+                        CMTMembers[i].FIRST_NAME = (string)UserEntity["firstname"];
 
                     if (UserEntity.Contains("lastname"))
-                        CMTMembers[0].LAST_NAME = (string)UserEntity["lastname"];
+                        CMTMembers[i].LAST_NAME = (string)UserEntity["lastname"];
                 }
 
-                if (CMTEntity.FormattedValues["icp_membertype"] == "Case Contact")
+                if (memberType == "Case Contact")
                 {
                     Entity CasecontactEntity = service.Retrieve("contact", ((EntityReference)CMTEntity["icp_casecontact"]).Id, new ColumnSet(new string[] { "firstname", "lastname" }));
                     if (CasecontactEntity.Contains("firstname"))
-                        CMTMembers[0].FIRST_NAME = (string)CasecontactEntity["firstname"];
+                        CMTMembers[i].FIRST_NAME = (string)CasecontactEntity["firstname"];
 
                     if (CasecontactEntity.Contains("lastname"))
-                        CMTMembers[0].LAST_NAME = (string)CasecontactEntity["lastname"];
+                        CMTMembers[i].LAST_NAME = (string)CasecontactEntity["lastname"];
 
                 }
 
-                if (CMTEntity.FormattedValues["icp_membertype"] == "POC")
+                if (memberType == "POC")
                 {
                     Entity POCEntity = service.Retrieve("va_poc", ((EntityReference)CMTEntity["icp_poc"]).Id, new ColumnSet(new string[] { "va_firstname", "va_lastname" }));
                     if (POCEntity.Contains("va_firstname"))
-                        CMTMembers[0].FIRST_NAME = (string)POCEntity["va_firstname"];
+                        CMTMembers[i].FIRST_NAME = (string)POCEntity["va_firstname"];
 
                     if (POCEntity.Contains("va_lastname"))
-                        CMTMembers[0].LAST_NAME = (string)POCEntity["va_lastname"];
+                        CMTMembers[i].LAST_NAME = (string)POCEntity["va_lastname"];
                 }
 
 
@@ -740,7 +739,7 @@ namespace ICP_Components.Plugins
                 Entity log = new Entity("icp_log");
                 log["icp_logtype"] = new OptionSetValue(802460001);
                 log["icp_recordid"] = Edipid;
-                log["icp_icpid"] = entityid;
+                log["icp_icpid"] = new EntityReference("icp_icp", entityid);
                 log["icp_recordtype"] = new OptionSetValue(802460002);
                 log["icp_xmlsource"] = new OptionSetValue(802460001);
                 log["icp_recordsource"] = new OptionSetValue(802460000);
@@ -789,7 +788,7 @@ namespace ICP_Components.Plugins
                             Entity log = new Entity("icp_log");
                             log["icp_logtype"] = new OptionSetValue(802460001);
                             log["icp_recordid"] = Edipid;
-                            log["icp_icpid"] = entityid;
+                            log["icp_icpid"] = new EntityReference("icp_icp", entityid);
                             log["icp_recordtype"] = new OptionSetValue(802460002);
                             log["icp_xmlsource"] = new OptionSetValue(802460001);
                             log["icp_recordsource"] = new OptionSetValue(802460000);
@@ -879,7 +878,7 @@ namespace ICP_Components.Plugins
                 Entity log = new Entity("icp_log");
                 log["icp_logtype"] = new OptionSetValue(802460001);
                 log["icp_recordid"] = Edipid;
-                log["icp_icpid"] = entityid;
+                log["icp_icpid"] = new EntityReference("icp_icp", entityid);
                 log["icp_recordtype"] = new OptionSetValue(802460002);
                 log["icp_xmlsource"] = new OptionSetValue(802460001);
                 log["icp_recordsource"] = new OptionSetValue(802460000);
@@ -961,7 +960,7 @@ namespace ICP_Components.Plugins
                 Entity log = new Entity("icp_log");
                 log["icp_logtype"] = new OptionSetValue(802460001);
                 log["icp_recordid"] = Edipid;
-                log["icp_icpid"] = entityid;
+                log["icp_icpid"] = new EntityReference("icp_icp", entityid);
                 log["icp_recordtype"] = new OptionSetValue(802460002);
                 log["icp_xmlsource"] = new OptionSetValue(802460001);
                 log["icp_recordsource"] = new OptionSetValue(802460000);
@@ -1039,7 +1038,7 @@ namespace ICP_Components.Plugins
                 Entity log = new Entity("icp_log");
                 log["icp_logtype"] = new OptionSetValue(802460001);
                 log["icp_recordid"] = Edipid;
-                log["icp_icpid"] = ICPEntity.Id;
+                log["icp_icpid"] = new EntityReference("icp_icp", ICPEntity.Id);
                 log["icp_recordtype"] = new OptionSetValue(802460002);
                 log["icp_xmlsource"] = new OptionSetValue(802460001);
                 log["icp_recordsource"] = new OptionSetValue(802460000);

@@ -74,6 +74,7 @@ namespace CrmHost
 
         public Guid Create(Entity entity)
         {
+            CheckTypes(entity);
             var record = new Entity(entity.LogicalName, entity.Id == Guid.Empty ? Guid.NewGuid() : entity.Id);
             record.Attributes.AddRange(entity.Attributes);
             records.Add(record);
@@ -83,6 +84,7 @@ namespace CrmHost
 
         public void Update(Entity entity)
         {
+            CheckTypes(entity);
             Entity record = Find(entity.LogicalName, entity.Id);
             foreach (var attribute in entity.Attributes)
                 record[attribute.Key] = attribute.Value;
@@ -160,6 +162,19 @@ namespace CrmHost
         public void Disassociate(string entityName, Guid entityId, Relationship relationship, EntityReferenceCollection relatedEntities)
         {
             throw new NotSupportedException();
+        }
+
+        /// <summary>
+        /// As CRM does, refuses a bare Guid for any attribute but the record's own id: a lookup
+        /// takes an EntityReference.
+        /// </summary>
+        private static void CheckTypes(Entity entity)
+        {
+            foreach (var attribute in entity.Attributes)
+            {
+                if (attribute.Value is Guid && attribute.Key != entity.LogicalName + "id")
+                    throw new InvalidCastException("Incorrect type of attribute value System.Guid for " + entity.LogicalName + "." + attribute.Key);
+            }
         }
 
         private Entity Find(string entityName, Guid id)

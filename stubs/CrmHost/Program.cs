@@ -42,21 +42,23 @@ namespace CrmHost
 
         /// <summary>
         /// Runs the custom action: the plug-in gets RequestType and EntityID as input parameters.
+        /// As CRM caches a plug-in, a caller may hand in the instance to run.
         /// </summary>
-        public static IDictionary<string, object> RunAction(InMemoryOrganizationService service, IDictionary<string, object> inputs)
+        public static IDictionary<string, object> RunAction(IOrganizationService service, IDictionary<string, object> inputs, IPlugin plugin = null)
         {
             var context = new ExecutionContext("icp_ICPCompositeRequest");
             foreach (var input in inputs)
                 context.InputParameters[input.Key] = input.Value;
-            new ICPCompositeRequest().Execute(new PlatformServices(service, context));
+            (plugin ?? new ICPCompositeRequest()).Execute(new PlatformServices(service, context));
             return context.OutputParameters.ToDictionary(p => p.Key, p => p.Value);
         }
 
         /// <summary>
         /// Runs the workflow activity through the workflow invoker; "primary" names the
-        /// workflow's primary record, the other inputs are the activity's arguments.
+        /// workflow's primary record, the other inputs are the activity's arguments. As CRM caches
+        /// an activity, a caller may hand in the instance to run.
         /// </summary>
-        public static IDictionary<string, object> RunWorkflow(InMemoryOrganizationService service, IDictionary<string, object> inputs)
+        public static IDictionary<string, object> RunWorkflow(IOrganizationService service, IDictionary<string, object> inputs, Activity activity = null)
         {
             var context = new ExecutionContext("Workflow");
             object primary;
@@ -67,7 +69,7 @@ namespace CrmHost
                 inputs.Remove("primary");
             }
             var platform = new PlatformServices(service, context);
-            var invoker = new WorkflowInvoker(new SendICPCompositeActivity());
+            var invoker = new WorkflowInvoker(activity ?? new SendICPCompositeActivity());
             invoker.Extensions.Add(context);
             invoker.Extensions.Add(platform);
             return invoker.Invoke(inputs);

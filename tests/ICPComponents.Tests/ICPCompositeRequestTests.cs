@@ -1,6 +1,8 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
+using ICP_Components.Plugins;
 using Microsoft.Xrm.Sdk;
 using Xunit;
 
@@ -54,6 +56,34 @@ namespace ICPComponents.Tests
             Assert.Equal(1, outputs["Status"]);
             Assert.StartsWith("Failed, verify Webservice Url", (string)outputs["StatusDescription"]);
             Assert.Equal(Failure, run.Log().GetAttributeValue<OptionSetValue>("icp_logtype").Value);
+        }
+
+        [Fact]
+        public void SendICPCompositeLogsAFaultWithoutDetail()
+        {
+            run.PartnerFaultsWithoutDetail();
+
+            var outputs = run.Action("SendICPComposite", "icp_icp", IcpRun.AnnIcp);
+
+            Assert.Equal(1, outputs["Status"]);
+            Assert.Equal("Failed, You can find details in Log entry", outputs["StatusDescription"]);
+            Assert.Contains("Internal error", run.Log().GetAttributeValue<string>("icp_details"));
+        }
+
+        [Fact]
+        public void ConcurrentCallsOnOnePluginKeepTheirOwnService()
+        {
+            var plugin = new ICPCompositeRequest();
+            using (var other = new IcpRun())
+            {
+                // The other call runs whole on another thread while this one waits on its service.
+                var crm = new InterruptedService(run.Crm, () => Task.Run(() => other.Action("SendICPComposite", "icp_icp", IcpRun.AnnIcp, plugin)).Wait());
+
+                run.Action("SendICPComposite", "icp_icp", IcpRun.AnnIcp, plugin, crm);
+
+                Assert.Single(other.Created("icp_log"));
+            }
+            Assert.Single(run.Created("icp_log"));
         }
 
         [Fact]
@@ -117,6 +147,21 @@ namespace ICPComponents.Tests
             Assert.Empty(run.Created("icp_icpgoal"));
             Assert.Contains(run.Created("icp_log"), l => ((string)l["icp_details"]).Contains("Domain Housing"));
             Assert.Single(run.Created("icp_transfer"));
+        }
+
+        [Fact]
+        public void GetICPCompositeLogsAFailedStepAndGoesOn()
+        {
+            run.Set("icp_icp", IcpRun.BobIcp, "ownerid", new EntityReference("team", Guid.NewGuid()));
+
+            var outputs = run.Action("GetICPComposite", "icp_icp", IcpRun.BobIcp);
+
+            Assert.Equal(0, outputs["Status"]);
+            Assert.Empty(run.Created("icp_transfer"));
+            Entity stepLog = run.Created("icp_log").First();
+            Assert.StartsWith("Failed due to", (string)stepLog["icp_details"]);
+            Assert.Equal(IcpRun.BobIcp, stepLog.GetAttributeValue<EntityReference>("icp_icpid").Id);
+            Assert.Equal(Success, run.Created("icp_log").Last().GetAttributeValue<OptionSetValue>("icp_logtype").Value);
         }
 
         [Fact]

@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Threading.Tasks;
 using ICP_Components.Plugins;
 using Microsoft.Xrm.Sdk;
 using Xunit;
@@ -77,7 +76,7 @@ namespace ICPComponents.Tests
             using (var other = new IcpRun())
             {
                 // The other call runs whole on another thread while this one waits on its service.
-                var crm = new InterruptedService(run.Crm, () => Task.Run(() => other.Action("SendICPComposite", "icp_icp", IcpRun.AnnIcp, plugin)).Wait());
+                var crm = new InterruptedService(run.Crm, () => other.Action("SendICPComposite", "icp_icp", IcpRun.AnnIcp, plugin));
 
                 run.Action("SendICPComposite", "icp_icp", IcpRun.AnnIcp, plugin, crm);
 

@@ -124,8 +124,9 @@ namespace ICPComponents.Tests
 namespace ICPComponents.Tests
 {
     /// <summary>
-    /// Hands each call on to another organization service, and runs an action once, before the
-    /// first call is handed on: another call can run whole while a plug-in waits on its service.
+    /// Hands each call on to another organization service, and runs an action once on a thread of
+    /// its own, to its end, before the first call is handed on: another call can run whole while a
+    /// plug-in waits on its service.
     /// </summary>
     public sealed class InterruptedService : IOrganizationService
     {
@@ -143,7 +144,11 @@ namespace ICPComponents.Tests
             Action pending = interruption;
             interruption = null;
             if (pending != null)
-                pending();
+            {
+                var thread = new System.Threading.Thread(() => pending());
+                thread.Start();
+                thread.Join();
+            }
             return inner;
         }
 

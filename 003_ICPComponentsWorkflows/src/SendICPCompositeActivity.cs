@@ -39,7 +39,9 @@ namespace ICP_Components.Workflows
         [Default("")]
         public OutArgument<string> StatusDescription { get; set; }
 
-        IOrganizationService service = null;
+        // Kept per thread, so concurrent runs of one cached activity each keep their own service.
+        [ThreadStatic]
+        static IOrganizationService service = null;
 
         #endregion
 
@@ -326,8 +328,8 @@ namespace ICP_Components.Workflows
         }
 
         /// <summary>
-        /// The array is sized to every member matching the role, but only the first entry is
-        /// filled. Any further entries stay null.
+        /// The array is sized to every member matching the role, and each member fills its own
+        /// entry.
         /// </summary>
         private DOD_Exchange.CMT_MEMBER[] GetCMTInfo(Guid icpid)
         {
@@ -341,46 +343,47 @@ namespace ICP_Components.Workflows
             DataCollection<Entity> cmtColl = service.RetrieveMultiple(cmtQuery).Entities;
             DOD_Exchange.CMT_MEMBER[] retObj = new DOD_Exchange.CMT_MEMBER[cmtColl.Count];
 
-            if (cmtColl.Count > 0)
+            for (int i = 0; i < cmtColl.Count; i++)
             {
-                Entity cmt_client = cmtColl[0];
-                retObj[0] = new DOD_Exchange.CMT_MEMBER();
+                Entity cmt_client = cmtColl[i];
+                retObj[i] = new DOD_Exchange.CMT_MEMBER();
                 if (cmt_client.Contains("icp_cmtrole"))
-                    retObj[0].ROLE_TITLE = cmt_client.FormattedValues["icp_cmtrole"];
+                    retObj[i].ROLE_TITLE = cmt_client.FormattedValues["icp_cmtrole"];
 
                 if (cmt_client.Contains("icp_phone"))
-                    retObj[0].PHONE = (string)cmt_client["icp_phone"];
+                    retObj[i].PHONE = (string)cmt_client["icp_phone"];
                 if (cmt_client.Contains("icp_email"))
-                    retObj[0].EMAIL = (string)cmt_client["icp_email"];
+                    retObj[i].EMAIL = (string)cmt_client["icp_email"];
                 // Member types are matched by display label, so renaming a label in the option set
-                // changes which name source is used. A type matching none of these leaves the name
-                // fields unset.
-                if (cmt_client.FormattedValues["icp_membertype"] == "FCMT User")
+                // changes which name source is used. A missing type, or one matching none of these,
+                // leaves the name fields unset.
+                string memberType = cmt_client.FormattedValues.Contains("icp_membertype") ? cmt_client.FormattedValues["icp_membertype"] : null;
+                if (memberType == "FCMT User")
                 {
                     Entity operator_Ent = service.Retrieve("systemuser", ((EntityReference)cmt_client["icp_employee"]).Id, new ColumnSet("firstname", "lastname"));
                     if (operator_Ent.Contains("firstname"))
-                        retObj[0].FIRST_NAME = (string)operator_Ent["firstname"];
+                        retObj[i].FIRST_NAME = (string)operator_Ent["firstname"];
 
                     if (operator_Ent.Contains("lastname"))
-                        retObj[0].LAST_NAME = (string)operator_Ent["lastname"];
+                        retObj[i].LAST_NAME = (string)operator_Ent["lastname"];
                 }
-                if (cmt_client.FormattedValues["icp_membertype"] == "Case Contact")
+                if (memberType == "Case Contact")
                 {
                     Entity casecontactEnt = service.Retrieve("contact", ((EntityReference)cmt_client["icp_casecontact"]).Id, new ColumnSet("firstname", "lastname"));
                     if (casecontactEnt.Contains("firstname"))
-                        retObj[0].FIRST_NAME = (string)casecontactEnt["firstname"];
+                        retObj[i].FIRST_NAME = (string)casecontactEnt["firstname"];
 
                     if (casecontactEnt.Contains("lastname"))
-                        retObj[0].LAST_NAME = (string)casecontactEnt["lastname"];
+                        retObj[i].LAST_NAME = (string)casecontactEnt["lastname"];
                 }
-                if (cmt_client.FormattedValues["icp_membertype"] == "POC")
+                if (memberType == "POC")
                 {
                     Entity pocEnt = service.Retrieve("va_poc", ((EntityReference)cmt_client["icp_poc"]).Id, new ColumnSet("va_firstname", "va_lastname"));
                     if (pocEnt.Contains("va_firstname"))
-                        retObj[0].FIRST_NAME = (string)pocEnt["va_firstname"];
+                        retObj[i].FIRST_NAME = (string)pocEnt["va_firstname"];
 
                     if (pocEnt.Contains("va_lastname"))
-                        retObj[0].LAST_NAME = (string)pocEnt["va_lastname"];
+                        retObj[i].LAST_NAME = (string)pocEnt["va_lastname"];
                 }
 
 

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using ICP_Components.Workflows;
 using Microsoft.Xrm.Sdk;
 using Xunit;
 
@@ -24,6 +25,23 @@ namespace ICPComponents.Tests
             string sent = File.ReadAllText(Path.Combine(run.Cases, "1234567890.xml"));
             Assert.Contains("<DOD_CASE_ID>DOD-1001</DOD_CASE_ID>", sent);
             Assert.Contains("<RESPONSIBLE_CONTACT>Dana Moss</RESPONSIBLE_CONTACT>", sent);
+        }
+
+        [Fact]
+        public void ConcurrentRunsOfOneActivityKeepTheirOwnService()
+        {
+            var activity = new SendICPCompositeActivity();
+            string icpid = IcpRun.AnnIcp.ToString();
+            using (var other = new IcpRun())
+            {
+                // The other run goes whole on another thread while this one waits on its service.
+                var crm = new InterruptedService(run.Crm, () => other.Workflow("icp_icp", icpid, activity));
+
+                Assert.Equal("Pass", run.Workflow("icp_icp", icpid, activity, crm)["Status"]);
+
+                Assert.Single(other.Created("icp_log"));
+            }
+            Assert.Single(run.Created("icp_log"));
         }
 
         [Fact]

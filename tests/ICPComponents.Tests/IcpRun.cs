@@ -119,10 +119,7 @@ namespace ICPComponents.Tests
             Directory.Delete(Cases, true);
         }
     }
-}
 
-namespace ICPComponents.Tests
-{
     /// <summary>
     /// Hands each call on to another organization service, and runs an action once on a thread of
     /// its own, to its end, before the first call is handed on: another call can run whole while a

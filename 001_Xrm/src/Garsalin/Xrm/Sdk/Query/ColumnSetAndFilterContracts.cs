@@ -8,8 +8,6 @@ namespace Garsalin.Xrm.Sdk.Query {
         
         private System.Collections.ObjectModel.ObservableCollection<string> ColumnsField;
         
-        private System.ComponentModel.PropertyChangedEventHandler propertyChangedHandler;
-        
         public ColumnSet() {
             this.ColumnsField = new System.Collections.ObjectModel.ObservableCollection<string>();
         }
@@ -20,9 +18,7 @@ namespace Garsalin.Xrm.Sdk.Query {
         
         public ColumnSet(bool allColumns) {
             this.AllColumnsField = allColumns;
-            ColumnSet col = this;
-            col.ColumnsField = new System.Collections.ObjectModel.ObservableCollection<string>();
-
+            this.ColumnsField = new System.Collections.ObjectModel.ObservableCollection<string>();
         }
         
         [System.Runtime.Serialization.DataMemberAttribute()]
@@ -51,31 +47,10 @@ namespace Garsalin.Xrm.Sdk.Query {
             }
         }
         
-        public event System.ComponentModel.PropertyChangedEventHandler PropertyChanged {
-            add {
-                System.ComponentModel.PropertyChangedEventHandler handler = this.propertyChangedHandler;
-                System.ComponentModel.PropertyChangedEventHandler handler2;
-                do {
-                    handler2 = handler;
-                    System.ComponentModel.PropertyChangedEventHandler handler3 = ((System.ComponentModel.PropertyChangedEventHandler)(System.Delegate.Combine(handler2, value)));
-                    handler = System.Threading.Interlocked.CompareExchange(ref this.propertyChangedHandler, handler3, handler2);
-                }
-                    while (!object.ReferenceEquals(handler, handler2));
-            }
-            remove {
-                System.ComponentModel.PropertyChangedEventHandler handler = this.propertyChangedHandler;
-                System.ComponentModel.PropertyChangedEventHandler handler2;
-                do {
-                    handler2 = handler;
-                    System.ComponentModel.PropertyChangedEventHandler handler3 = ((System.ComponentModel.PropertyChangedEventHandler)(System.Delegate.Remove(handler2, value)));
-                    handler = System.Threading.Interlocked.CompareExchange(ref this.propertyChangedHandler, handler3, handler2);
-                }
-                    while (!object.ReferenceEquals(handler, handler2));
-            }
-        }
+        public event System.ComponentModel.PropertyChangedEventHandler PropertyChanged;
         
         protected void RaisePropertyChanged(string propertyName) {
-            System.ComponentModel.PropertyChangedEventHandler propertyChanged = this.propertyChangedHandler;
+            System.ComponentModel.PropertyChangedEventHandler propertyChanged = this.PropertyChanged;
             if ((propertyChanged != null)) {
                 propertyChanged(this, new System.ComponentModel.PropertyChangedEventArgs(propertyName));
             }
@@ -93,8 +68,6 @@ namespace Garsalin.Xrm.Sdk.Query {
         
         private System.Collections.ObjectModel.ObservableCollection<FilterExpression> FiltersField;
         
-        private System.ComponentModel.PropertyChangedEventHandler propertyChangedHandler;
-        
         public FilterExpression() {
             this.ConditionsField = new System.Collections.ObjectModel.ObservableCollection<ConditionExpression>();
         }
@@ -105,11 +78,11 @@ namespace Garsalin.Xrm.Sdk.Query {
             Conditions = new System.Collections.ObjectModel.ObservableCollection<ConditionExpression>();
         }
         
-        public void AddFilter(FilterExpression filterAddressLine) {
+        public void AddFilter(FilterExpression childFilter) {
             if (this.Filters == null) {
                 this.FiltersField = new System.Collections.ObjectModel.ObservableCollection<FilterExpression>();
             }
-            this.Filters.Add(filterAddressLine);
+            this.Filters.Add(childFilter);
         }
         
         [System.Runtime.Serialization.DataMemberAttribute()]
@@ -151,31 +124,10 @@ namespace Garsalin.Xrm.Sdk.Query {
             }
         }
         
-        public event System.ComponentModel.PropertyChangedEventHandler PropertyChanged {
-            add {
-                System.ComponentModel.PropertyChangedEventHandler handler = this.propertyChangedHandler;
-                System.ComponentModel.PropertyChangedEventHandler handler2;
-                do {
-                    handler2 = handler;
-                    System.ComponentModel.PropertyChangedEventHandler handler3 = ((System.ComponentModel.PropertyChangedEventHandler)(System.Delegate.Combine(handler2, value)));
-                    handler = System.Threading.Interlocked.CompareExchange(ref this.propertyChangedHandler, handler3, handler2);
-                }
-                    while (!object.ReferenceEquals(handler, handler2));
-            }
-            remove {
-                System.ComponentModel.PropertyChangedEventHandler handler = this.propertyChangedHandler;
-                System.ComponentModel.PropertyChangedEventHandler handler2;
-                do {
-                    handler2 = handler;
-                    System.ComponentModel.PropertyChangedEventHandler handler3 = ((System.ComponentModel.PropertyChangedEventHandler)(System.Delegate.Remove(handler2, value)));
-                    handler = System.Threading.Interlocked.CompareExchange(ref this.propertyChangedHandler, handler3, handler2);
-                }
-                    while (!object.ReferenceEquals(handler, handler2));
-            }
-        }
+        public event System.ComponentModel.PropertyChangedEventHandler PropertyChanged;
         
         protected void RaisePropertyChanged(string propertyName) {
-            System.ComponentModel.PropertyChangedEventHandler propertyChanged = this.propertyChangedHandler;
+            System.ComponentModel.PropertyChangedEventHandler propertyChanged = this.PropertyChanged;
             if ((propertyChanged != null)) {
                 propertyChanged(this, new System.ComponentModel.PropertyChangedEventArgs(propertyName));
             }
@@ -192,8 +144,6 @@ namespace Garsalin.Xrm.Sdk.Query {
         private ConditionOperator OperatorField;
         
         private System.Collections.ObjectModel.ObservableCollection<object> ValuesField;
-        
-        private System.ComponentModel.PropertyChangedEventHandler propertyChangedHandler;
         
         public ConditionExpression() {
             this.ValuesField = new System.Collections.ObjectModel.ObservableCollection<object>();
@@ -238,31 +188,10 @@ namespace Garsalin.Xrm.Sdk.Query {
             }
         }
         
-        public event System.ComponentModel.PropertyChangedEventHandler PropertyChanged {
-            add {
-                System.ComponentModel.PropertyChangedEventHandler handler = this.propertyChangedHandler;
-                System.ComponentModel.PropertyChangedEventHandler handler2;
-                do {
-                    handler2 = handler;
-                    System.ComponentModel.PropertyChangedEventHandler handler3 = ((System.ComponentModel.PropertyChangedEventHandler)(System.Delegate.Combine(handler2, value)));
-                    handler = System.Threading.Interlocked.CompareExchange(ref this.propertyChangedHandler, handler3, handler2);
-                }
-                    while (!object.ReferenceEquals(handler, handler2));
-            }
-            remove {
-                System.ComponentModel.PropertyChangedEventHandler handler = this.propertyChangedHandler;
-                System.ComponentModel.PropertyChangedEventHandler handler2;
-                do {
-                    handler2 = handler;
-                    System.ComponentModel.PropertyChangedEventHandler handler3 = ((System.ComponentModel.PropertyChangedEventHandler)(System.Delegate.Remove(handler2, value)));
-                    handler = System.Threading.Interlocked.CompareExchange(ref this.propertyChangedHandler, handler3, handler2);
-                }
-                    while (!object.ReferenceEquals(handler, handler2));
-            }
-        }
+        public event System.ComponentModel.PropertyChangedEventHandler PropertyChanged;
         
         protected void RaisePropertyChanged(string propertyName) {
-            System.ComponentModel.PropertyChangedEventHandler propertyChanged = this.propertyChangedHandler;
+            System.ComponentModel.PropertyChangedEventHandler propertyChanged = this.PropertyChanged;
             if ((propertyChanged != null)) {
                 propertyChanged(this, new System.ComponentModel.PropertyChangedEventArgs(propertyName));
             }

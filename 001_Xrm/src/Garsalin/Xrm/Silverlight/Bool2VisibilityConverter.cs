@@ -22,7 +22,7 @@ namespace Garsalin.Xrm.Silverlight
         {
             // Only a value equal to TrueValue gives true, and null gives false.
             // InvertBoolConverter works by setting TrueValue to false in XAML.
-            return value != null ? value.Equals((object)TrueValue) : false;
+            return value != null ? value.Equals(TrueValue) : false;
         }
     }
 

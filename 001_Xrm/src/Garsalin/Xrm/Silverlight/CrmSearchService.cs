@@ -209,7 +209,7 @@ namespace Garsalin.Xrm.Silverlight
                     return;
                 }
                 var records = new LoadResult<T>();
-                records.Items = (IEnumerable<T>)crmResults.ConvertTo<T>();
+                records.Items = crmResults.ConvertTo<T>();
                 Deployment.Current.Dispatcher.BeginInvoke(() =>
                     {
                         IsBusy = false;

@@ -14,10 +14,10 @@ namespace Garsalin.Xrm.Silverlight
 
             AddHandler(MouseLeftButtonUpEvent, new MouseButtonEventHandler(HandleMouseLeftButtonUp), true);
 
-            ItemDragCompleted += new System.EventHandler<ItemDragEventArgs>(CustomListBoxDragDropTarget_ItemDragCompleted);
+            ItemDragCompleted += new System.EventHandler<ItemDragEventArgs>(CustomPanelDragDropTarget_ItemDragCompleted);
         }
 
-        private void CustomListBoxDragDropTarget_ItemDragCompleted(object sender, ItemDragEventArgs e)
+        private void CustomPanelDragDropTarget_ItemDragCompleted(object sender, ItemDragEventArgs e)
         {
             HideIndicator();
         }

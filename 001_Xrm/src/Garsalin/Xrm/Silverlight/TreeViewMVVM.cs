@@ -9,10 +9,10 @@ namespace Garsalin.Xrm.Silverlight
 
         public TreeViewMVVM()
         {
-            this.SelectedItemChanged += this.TreeViewEx_SelectedItemChanged;
+            this.SelectedItemChanged += this.TreeViewMVVM_SelectedItemChanged;
         }
 
-        private void TreeViewEx_SelectedItemChanged(object sender, RoutedPropertyChangedEventArgs<object> e)
+        private void TreeViewMVVM_SelectedItemChanged(object sender, RoutedPropertyChangedEventArgs<object> e)
         {
             // Copies the user's selection into the bindable property. Its change callback then
             // selects the item and expands the tree to it.
@@ -25,7 +25,7 @@ namespace Garsalin.Xrm.Silverlight
         /// </summary>
         public object SelectedItem
         {
-            get { return (object)GetValue(SelectedItemProperty); }
+            get { return GetValue(SelectedItemProperty); }
             set { SetValue(SelectedItemProperty, value); }
         }
 

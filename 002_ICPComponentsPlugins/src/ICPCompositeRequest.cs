@@ -73,12 +73,12 @@ namespace ICP_Components.Plugins
                     try
                     {
                         string RequestStatus = "Success";
-                        Acknowledgement[] resRes = icp.SendICPComposite(RequestPlan);
+                        Acknowledgement[] acknowledgements = icp.SendICPComposite(RequestPlan);
                         // Only the first acknowledgement in the returned array is read. Code 202
                         // is the sole value treated as success; any other code is logged and
                         // reported to the caller as a failure. An empty array throws here and is
                         // handled by the general catch.
-                        if (resRes[0].System.Event.Code == 202)
+                        if (acknowledgements[0].System.Event.Code == 202)
                         {
                             icp_log["icp_logtype"] = new OptionSetValue(802460000);
                         }
@@ -91,10 +91,10 @@ namespace ICP_Components.Plugins
                         // The acknowledgement array is stored as XML. The XML helper swallows its
                         // own errors, so a response that cannot be serialized leaves the details
                         // empty rather than aborting the log write.
-                        icp_log["icp_details"] = GetXMLFromObject(resRes);
+                        icp_log["icp_details"] = GetXMLFromObject(acknowledgements);
                         icp_log["icp_enddatetime"] = DateTime.Now;
                         icp_log["icp_name"] = "SendICPComposite : " + RequestStatus + ", VA Case Id:" + icp_log["icp_recordid"] + ", StartDate:" + icp_log["icp_startdatetime"];
-                        Guid log_id = service.Create(icp_log);
+                        service.Create(icp_log);
 
                         context.OutputParameters["Status"] = RequestStatus == "Success" ? 0 : 1;
                         context.OutputParameters["StatusDescription"] = RequestStatus;
@@ -109,7 +109,7 @@ namespace ICP_Components.Plugins
                         icp_log["icp_details"] = ex.Detail != null ? ex.Detail.InnerText : ex.Message;
                         icp_log["icp_enddatetime"] = DateTime.Now;
                         icp_log["icp_name"] = "SendICPComposite : Failure, VA Case Id:" + icp_log["icp_recordid"] + ", StartDate:" + icp_log["icp_startdatetime"];
-                        Guid log_id = service.Create(icp_log);
+                        service.Create(icp_log);
 
                         context.OutputParameters["Status"] = 1;
                         context.OutputParameters["StatusDescription"] = "Failed, You can find details in Log entry";
@@ -122,7 +122,7 @@ namespace ICP_Components.Plugins
                         icp_log["icp_details"] = ex.Message;
                         icp_log["icp_enddatetime"] = DateTime.Now;
                         icp_log["icp_name"] = "SendICPComposite : Failure, VA Case Id:" + icp_log["icp_recordid"] + ", StartDate:" + icp_log["icp_startdatetime"];
-                        Guid log_id = service.Create(icp_log);
+                        service.Create(icp_log);
 
                         context.OutputParameters["Status"] = 1;
                         context.OutputParameters["StatusDescription"] = "Failed, verify Webservice Url , also can find details in Log entry";
@@ -151,31 +151,30 @@ namespace ICP_Components.Plugins
                         icp_log["icp_xmlsource"] = new OptionSetValue(802460001);
                         icp_log["icp_startdatetime"] = DateTime.Now;
 
-                        TRANSFER_RESPONSE obj2 = new TRANSFER_RESPONSE();
-                        CHECK_CASE obj3 = new CHECK_CASE();
-                        obj3.EDIPI = strZalteLio_EDPIN_id;
-                        obj3.ICP_ICPID = ICPEntity.Id.ToString();
+                        TRANSFER_RESPONSE transferResponse = new TRANSFER_RESPONSE();
+                        CHECK_CASE checkCase = new CHECK_CASE();
+                        checkCase.EDIPI = strZalteLio_EDPIN_id;
+                        checkCase.ICP_ICPID = ICPEntity.Id.ToString();
                         icp_log["icp_webservicename"] = "GetICPComposite";
 
                         try
                         {
                             // The partner looks up the case by both the EDIPI and the local plan
                             // id.
-                            obj2 = icp.GetICPComposite(obj3);
+                            transferResponse = icp.GetICPComposite(checkCase);
 
                             // A reply counts as usable only when the response, the plan and the
                             // core are all present. Otherwise the else branch marks the case as
                             // not found.
-                            if (obj2 != null && obj2.ICP_PLAN != null && obj2.ICP_PLAN.ICP_CORE != null)
+                            if (transferResponse != null && transferResponse.ICP_PLAN != null && transferResponse.ICP_PLAN.ICP_CORE != null)
                             {
-                                string result1 = GetXMLFromObject(obj2);
-                                icp_log["icp_xml"] = result1;
+                                icp_log["icp_xml"] = GetXMLFromObject(transferResponse);
 
-                                ZALTELIO_ICP_WS.ICP_PLAN Plan = obj2.ICP_PLAN;
+                                ZALTELIO_ICP_WS.ICP_PLAN Plan = transferResponse.ICP_PLAN;
                                 // An outer check already required a non-null core. This branch
                                 // further requires a non-empty case id from the partner. Only when
                                 // both hold is the returned plan applied to local records.
-                                if (obj2.ICP_PLAN.ICP_CORE != null && !string.IsNullOrEmpty(obj2.ICP_PLAN.ICP_CORE.ZALTELIO_CASE_ID))
+                                if (transferResponse.ICP_PLAN.ICP_CORE != null && !string.IsNullOrEmpty(transferResponse.ICP_PLAN.ICP_CORE.ZALTELIO_CASE_ID))
                                 {
                                     icp_log["icp_logtype"] = new OptionSetValue(802460000);
 
@@ -210,13 +209,13 @@ namespace ICP_Components.Plugins
                                     // then transfer. Each step catches its own exceptions and
                                     // writes a separate log record, so one failing step does not
                                     // stop the next one from running.
-                                    if (obj2.ICP_PLAN.ICP_CORE.CLIENT != null)
+                                    if (transferResponse.ICP_PLAN.ICP_CORE.CLIENT != null)
                                         SetClientInfo(context, Plan, strZalteLio_EDPIN_id, icp_log, MyICPEntity.Id);
 
-                                    if (obj2.ICP_PLAN.ICP_GOALS != null)
+                                    if (transferResponse.ICP_PLAN.ICP_GOALS != null)
                                         SetGoals(context, Plan, strZalteLio_EDPIN_id, icp_log, MyICPEntity.Id);
 
-                                    if (obj2.ICP_PLAN.CARE_MANAGEMENT_TEAM != null)
+                                    if (transferResponse.ICP_PLAN.CARE_MANAGEMENT_TEAM != null)
                                         SetCMT(context, Plan, strZalteLio_EDPIN_id, icp_log, MyICPEntity.Id);
 
                                     // The transfer is created without any null check on the plan's
@@ -247,9 +246,9 @@ namespace ICP_Components.Plugins
                                     icp_log["icp_enddatetime"] = DateTime.Now;
                                     // When the partner sends an acknowledgement, its text replaces
                                     // any details set just above.
-                                    if (obj2.Acknowledgement != null)
+                                    if (transferResponse.Acknowledgement != null)
                                     {
-                                        icp_log["icp_details"] = GetXMLFromObject(obj2.Acknowledgement);
+                                        icp_log["icp_details"] = GetXMLFromObject(transferResponse.Acknowledgement);
                                     }
 
                                     context.OutputParameters["Status"] = 1;
@@ -258,7 +257,7 @@ namespace ICP_Components.Plugins
                                 // A single summary log is written for both the success and the
                                 // not-found outcomes. Child steps that failed have already written
                                 // their own log records before this one.
-                                Guid log_id = service.Create(icp_log);
+                                service.Create(icp_log);
                             }
                             else
                             {
@@ -267,8 +266,7 @@ namespace ICP_Components.Plugins
                                 // below be written.
                                 try
                                 {
-                                    string result1 = GetXMLFromObject(obj2);
-                                    icp_log["icp_xml"] = result1;
+                                    icp_log["icp_xml"] = GetXMLFromObject(transferResponse);
 
                                     ICPEntity["icp_dodcasefound"] = new OptionSetValue(802460002);
                                     ICPEntity["icp_geticpcompositedate"] = DateTime.Now;
@@ -279,7 +277,7 @@ namespace ICP_Components.Plugins
                                 }
 
                                 if (icp_log["icp_xml"] == null)
-                                    icp_log["icp_xml"] = obj2.ToString();
+                                    icp_log["icp_xml"] = transferResponse.ToString();
                                 icp_log["icp_logtype"] = new OptionSetValue(802460001);
                                 icp_log["icp_details"] = "Recieved ICP Plan/Acknowledgement is empty";
                                 icp_log["icp_name"] = "GetICPComposite: Failure, EDIPI: " + icp_log["icp_recordid"];
@@ -288,23 +286,22 @@ namespace ICP_Components.Plugins
                                 context.OutputParameters["Status"] = 1;
                                 context.OutputParameters["StatusDescription"] = "ZalteLio Case not found. You can find more info on Log record.";
 
-                                Guid log_id = service.Create(icp_log);
+                                service.Create(icp_log);
                             }
 
                         }
                         catch (System.Web.Services.Protocols.SoapException ex)
                         {
-                            // If the SOAP call itself threw, obj2 still holds the empty
+                            // If the SOAP call itself threw, transferResponse still holds the empty
                             // TRANSFER_RESPONSE created before the call. What gets logged is that
                             // placeholder, not a partner reply.
                             try
                             {
-                                string result1 = GetXMLFromObject(obj2);
-                                icp_log["icp_xml"] = result1;
+                                icp_log["icp_xml"] = GetXMLFromObject(transferResponse);
                             }
                             catch { }
                             if (icp_log["icp_xml"] == null)
-                                icp_log["icp_xml"] = obj2.ToString();
+                                icp_log["icp_xml"] = transferResponse.ToString();
                             icp_log["icp_logtype"] = new OptionSetValue(802460001);
                             icp_log["icp_details"] = ex.ToString();
                             icp_log["icp_name"] = "GetICPComposite: Failure, EDIPI: " + icp_log["icp_recordid"];
@@ -312,7 +309,7 @@ namespace ICP_Components.Plugins
                             context.OutputParameters["Status"] = 1;
                             context.OutputParameters["StatusDescription"] = "Failed Due to Webservice Url not set in CRM configuaration. You can find more info on Log record";
 
-                            Guid log_id = service.Create(icp_log);
+                            service.Create(icp_log);
                         }
                         catch (Exception ex)
                         {
@@ -323,7 +320,7 @@ namespace ICP_Components.Plugins
                             context.OutputParameters["Status"] = 1;
                             context.OutputParameters["StatusDescription"] = "Failed, " + ex.ToString();
 
-                            Guid log_id = service.Create(icp_log);
+                            service.Create(icp_log);
                         }
                     }
                 }
@@ -355,9 +352,6 @@ namespace ICP_Components.Plugins
             return Url;
 
         }
-
-
-        #region MMF 20 Changes
 
 
         /// <summary>
@@ -397,7 +391,6 @@ namespace ICP_Components.Plugins
         /// </summary>
         private Guid GetKeyfromtext(string entityName, string attributeName, string attributeValue)
         {
-            Guid _Id = Guid.Empty;
             QueryByAttribute querybyConfA = new QueryByAttribute(entityName);
             // The id column is named by the convention of the entity name followed by "id".
             querybyConfA.ColumnSet = new ColumnSet(new string[] { entityName + "id" });
@@ -405,15 +398,13 @@ namespace ICP_Components.Plugins
             querybyConfA.Values.AddRange(new string[] { attributeValue });
             EntityCollection ecKeycofigA = service.RetrieveMultiple(querybyConfA);
 
-            Guid _backupid = Guid.Empty;
             if (ecKeycofigA.Entities.Count > 0)
             {
                 return ecKeycofigA[0].Id;
             }
             else
-                return _Id;
+                return Guid.Empty;
         }
-        #endregion
         /// <summary>
         /// Builds the core block and the client block for sending. Option sets are sent as their
         /// display labels, so label text rather than numeric values reaches the partner. Dates are
@@ -445,13 +436,13 @@ namespace ICP_Components.Plugins
                     CoreClientObj.LAST_NAME = (string)ClientEntity["lastname"];
 
                 if (ClientEntity.Contains("gendercode"))
-                    CoreClientObj.GENDER = (string)ClientEntity.FormattedValues["gendercode"];
+                    CoreClientObj.GENDER = ClientEntity.FormattedValues["gendercode"];
 
                 if (ClientEntity.Contains("familystatuscode"))
-                    CoreClientObj.MARITAL_STATUS = (string)ClientEntity.FormattedValues["familystatuscode"];
+                    CoreClientObj.MARITAL_STATUS = ClientEntity.FormattedValues["familystatuscode"];
 
                 if (ClientEntity.Contains("va_ethnicity"))
-                    CoreClientObj.ETHINICITY_RACE = (string)ClientEntity.FormattedValues["va_ethnicity"];
+                    CoreClientObj.ETHINICITY_RACE = ClientEntity.FormattedValues["va_ethnicity"];
 
                 if (ClientEntity.Contains("emailaddress1"))
                     CoreClientObj.EMAIL1 = (string)ClientEntity["emailaddress1"];
@@ -465,10 +456,10 @@ namespace ICP_Components.Plugins
                     CoreClientObj.EDIPI = (string)ClientEntity["va_dodedipnid"];
 
                 if (ClientEntity.Contains("va_branchofservice"))
-                    CoreClientObj.BRANCH_OF_SERVICE = (string)ClientEntity.FormattedValues["va_branchofservice"];
+                    CoreClientObj.BRANCH_OF_SERVICE = ClientEntity.FormattedValues["va_branchofservice"];
 
                 if (ClientEntity.Contains("va_component"))
-                    CoreClientObj.SERVICE_COMPONENT = (string)ClientEntity.FormattedValues["va_component"];
+                    CoreClientObj.SERVICE_COMPONENT = ClientEntity.FormattedValues["va_component"];
 
                 RequestPlan.ICP_CORE.CLIENT = CoreClientObj;
 
@@ -567,7 +558,7 @@ namespace ICP_Components.Plugins
                 Entity ICPGoalsEntity = icpgoal[i];
 
                 Goals[i] = new ZALTELIO_ICP_WS.ICP_GOAL();
-                Guid ID = ICPGoalsEntity.Id; Goals[i].GOAL_ID = ID.ToString();
+                Goals[i].GOAL_ID = ICPGoalsEntity.Id.ToString();
                 // icp_name is read without a Contains check, so a goal without a name throws and
                 // aborts the whole send.
                 Goals[i].NAME = (string)ICPGoalsEntity["icp_name"];
@@ -608,7 +599,7 @@ namespace ICP_Components.Plugins
                 {
                     Entity ICPNoteEntity = summarynote[j];
                     Notes[j] = new ZALTELIO_ICP_WS.ICP_NOTE();
-                    Guid NoteID = ICPNoteEntity.Id; Notes[j].NOTE_ID = NoteID.ToString();
+                    Notes[j].NOTE_ID = ICPNoteEntity.Id.ToString();
                     if (ICPNoteEntity.Contains("va_name"))
                         Notes[j].TITLE = (string)ICPNoteEntity["va_name"];
                     if (ICPNoteEntity.Contains("va_description"))
@@ -632,7 +623,7 @@ namespace ICP_Components.Plugins
                 {
                     Entity ICPActivityEntity = icpactivity[j];
                     Activities[j] = new ZALTELIO_ICP_WS.ICP_ACTIVITY();
-                    Guid ActivityID = ICPActivityEntity.Id; Activities[j].ACTIVITY_ID = ActivityID.ToString();
+                    Activities[j].ACTIVITY_ID = ICPActivityEntity.Id.ToString();
                     if (ICPActivityEntity.Contains("icp_name"))
                         Activities[j].DESCRIPTION = (string)ICPActivityEntity["icp_name"];
 
@@ -710,27 +701,21 @@ namespace ICP_Components.Plugins
                         ZALTELIO_ICP_WS.ADDRESS SingleClientadress = Clientadress[j];
                         if (SingleClientadress.ADDRESS_TYPE != null && SingleClientadress.ADDRESS_TYPE.ToLower() == "mailing")
                         {
-                            string homealdress = SingleClientadress.ADDRESS_LINE_1;
-
-
-                            dodcontactinformation["icp_mailingaddress_zaltelio"] = homealdress;
+                            dodcontactinformation["icp_mailingaddress_zaltelio"] = SingleClientadress.ADDRESS_LINE_1;
                             dodcontactinformation["icp_mailingaddresscity_zaltelio"] = SingleClientadress.CITY;
                             dodcontactinformation["icp_mailingaddressstate_zaltelio"] = SingleClientadress.STATE_PROVINCE;
                             dodcontactinformation["icp_mailingaddresszipcode_zaltelio"] = SingleClientadress.POSTAL_CODE;
                         }
                         if (SingleClientadress.ADDRESS_TYPE != null && SingleClientadress.ADDRESS_TYPE.ToLower() == "current")
                         {
-                            string currentaddress = SingleClientadress.ADDRESS_LINE_1;
-
-
-                            dodcontactinformation["icp_currentaddress_zaltelio"] = currentaddress;
+                            dodcontactinformation["icp_currentaddress_zaltelio"] = SingleClientadress.ADDRESS_LINE_1;
                             dodcontactinformation["icp_currentaddresscity_zaltelio"] = SingleClientadress.CITY;
                             dodcontactinformation["icp_currentaddressstate_zaltelio"] = SingleClientadress.STATE_PROVINCE;
                             dodcontactinformation["icp_currentaddresszipcode_zaltelio"] = SingleClientadress.POSTAL_CODE;
                         }
                     }
                 }
-                Guid siFrID = service.Create(dodcontactinformation);
+                service.Create(dodcontactinformation);
 
 
             }
@@ -753,7 +738,7 @@ namespace ICP_Components.Plugins
                 log["icp_enddatetime"] = icp_log["icp_enddatetime"];
                 log["icp_details"] = "Failed due to  " + ex.Message;
                 log["icp_name"] = "GetICPComposite: Failure, EDIPI: " + icp_log["icp_recordid"];
-                Guid log_id = service.Create(log);
+                service.Create(log);
             }
         }
 
@@ -803,7 +788,7 @@ namespace ICP_Components.Plugins
                             // log written later still records success.
                             context.OutputParameters["Status"] = 1;
                             context.OutputParameters["StatusDescription"] = "Failed due to VA does not have related Domain " + SingleGoal.DOMAIN + " OR  Category " + SingleGoal.CATEGORY + ", also you can find details in Log entry";
-                            Guid log_id = service.Create(log);
+                            service.Create(log);
                         }
                         else
                         {
@@ -836,7 +821,7 @@ namespace ICP_Components.Plugins
                             }
                             // The new goal's id is needed below to link its activities, so the
                             // goal must be created before them.
-                            Guid siFrID = service.Create(goal);
+                            Guid goalId = service.Create(goal);
 
 
                             ZALTELIO_ICP_WS.ICP_ACTIVITY[] Activitiesarry = SingleGoal.ICP_ACTIVITIES;
@@ -858,11 +843,11 @@ namespace ICP_Components.Plugins
                                     activity["icp_outcome"] = new OptionSetValue(icp_activityoutcome);
                                 activity["icp_icp"] = new EntityReference("icp_icp", entityid);
 
-                                activity["icp_icpactivitiesid"] = new EntityReference("icp_icpgoal", siFrID);
+                                activity["icp_icpactivitiesid"] = new EntityReference("icp_icpgoal", goalId);
                                 activity["icp_vaordodindicator"] = new OptionSetValue(802460001);
 
 
-                                Guid activity_siFrID = service.Create(activity);
+                                service.Create(activity);
                             }
 
                         }
@@ -889,7 +874,7 @@ namespace ICP_Components.Plugins
                 log["icp_enddatetime"] = icp_log["icp_enddatetime"];
                 log["icp_details"] = "Failed due to  " + ex.Message;
                 log["icp_name"] = "GetICPComposite : Failure, EDIPI:" + icp_log["icp_recordid"];
-                Guid log_id = service.Create(log);
+                service.Create(log);
 
             }
         }
@@ -922,11 +907,8 @@ namespace ICP_Components.Plugins
                             querybyConfA.Attributes.AddRange(new string[] { "va_email" });
                             querybyConfA.Values.AddRange(new string[] { SingleCMTMember.EMAIL });
                             EntityCollection ecKeycofigA = service.RetrieveMultiple(querybyConfA);
-                            Guid _backupid = Guid.Empty;
                             if (ecKeycofigA.Entities.Count > 0)
                             {
-
-                                _backupid = ecKeycofigA[0].Id;
                                 CMTMemeber["icp_poc"] = new EntityReference("va_poc", ecKeycofigA[0].Id);
                                 // Concatenating the indexer values throws if the matched POC lacks
                                 // either name field. That is caught below and logged.
@@ -946,7 +928,7 @@ namespace ICP_Components.Plugins
                                 CMTMemeber["icp_name"] = POC["va_firstname"] + " " + POC["va_lastname"];
                             }
 
-                            Guid siCMT = service.Create(CMTMemeber);
+                            service.Create(CMTMemeber);
                         }
 
 
@@ -971,7 +953,7 @@ namespace ICP_Components.Plugins
                 log["icp_enddatetime"] = icp_log["icp_enddatetime"];
                 log["icp_details"] = "Failed due to  " + ex.Message;
                 log["icp_name"] = "GetICPComposite : Failure, EDIPI:" + icp_log["icp_recordid"];
-                Guid log_id = service.Create(log);
+                service.Create(log);
             }
         }
         /// <summary>
@@ -996,9 +978,9 @@ namespace ICP_Components.Plugins
                 icp_transfer["icp_dodlcname"] = RecievedICPPlan.ICP_CORE.PROGRAM_MANAGER_FIRST_NAME + " " + RecievedICPPlan.ICP_CORE.PROGRAM_MANAGER_LAST_NAME;
                 icp_transfer["icp_dodphonenumber"] = RecievedICPPlan.ICP_CORE.PROGRAM_MANAGER_PHONE;
 
-                icp_transfer["icp_datevalcassigned"] = Convert.ToDateTime(DateTime.Now);
+                icp_transfer["icp_datevalcassigned"] = DateTime.Now;
 
-                icp_transfer["icp_datereceived"] = Convert.ToDateTime(DateTime.Now);
+                icp_transfer["icp_datereceived"] = DateTime.Now;
                 if (ICPEntity.Contains("va_fcmtclientid"))
                     icp_transfer["icp_client_transfer"] = new EntityReference("contact", ((EntityReference)ICPEntity["va_fcmtclientid"]).Id);
                 if (ICPEntity.Contains("icp_case"))
@@ -1028,7 +1010,7 @@ namespace ICP_Components.Plugins
                 }
 
 
-                Guid siFrID = service.Create(icp_transfer);
+                service.Create(icp_transfer);
 
 
 
@@ -1049,7 +1031,7 @@ namespace ICP_Components.Plugins
                 log["icp_enddatetime"] = icp_log["icp_enddatetime"];
                 log["icp_details"] = "Failed due to  " + ex.Message;
                 log["icp_name"] = "GetICPComposite : Failure, EDIPI:" + icp_log["icp_recordid"];
-                Guid log_id = service.Create(log);
+                service.Create(log);
             }
         }
 

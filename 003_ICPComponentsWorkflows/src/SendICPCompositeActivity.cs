@@ -140,7 +140,7 @@ namespace ICP_Components.Workflows
                             Status.Set(executionContext, "Fail");
 
                             logEntity["icp_name"] = "SendICPComposite :Failure, VA Case Id:" + logEntity["icp_recordid"] + ", StartDate:" + logEntity["icp_startdatetime"];
-                            logEntity["icp_details"] = logEntity["icp_details"] = "VA to DOD - Send ICP Composite is failed due to DOD webserice returned null.";
+                            logEntity["icp_details"] = "VA to DOD - Send ICP Composite is failed due to DOD webserice returned null.";
 
 
                             
@@ -148,7 +148,7 @@ namespace ICP_Components.Workflows
 
                         // A log record is written only when a record id was resolved. The empty-id
                         // branch below sets outputs without logging.
-                        var logEntityID = service.Create(logEntity);
+                        service.Create(logEntity);
 
                     }
                     else
@@ -171,7 +171,7 @@ namespace ICP_Components.Workflows
                     // icp_recordid and icp_startdatetime read as empty when the failure came before
                     // they were set.
                     logEntity["icp_name"] = "SendICPComposite : Failure, VA Case Id:" + logEntity.GetAttributeValue<string>("icp_recordid") + ", StartDate:" + logEntity.GetAttributeValue<DateTime?>("icp_startdatetime");
-                    var logEntityID = service.Create(logEntity);
+                    service.Create(logEntity);
 
                     Status.Set(executionContext, "Fail");
                     StatusDescription.Set(executionContext, "Failed, You can find details in Log entry");
@@ -186,7 +186,7 @@ namespace ICP_Components.Workflows
 
 
                     logEntity["icp_name"] = "SendICPComposite : Failure, VA Case Id:" + logEntity.GetAttributeValue<string>("icp_recordid") + ", StartDate:" + logEntity.GetAttributeValue<DateTime?>("icp_startdatetime");
-                    var logEntityID = service.Create(logEntity);
+                    service.Create(logEntity);
 
                     StatusDescription.Set(executionContext, ex.Message);
                     Status.Set(executionContext, "Fail");
@@ -258,7 +258,6 @@ namespace ICP_Components.Workflows
         /// </summary>
         private Guid GetKeyfromtext(string entityName, string attributeName, string attributeValue)
         {
-            Guid PrimarykeyID = Guid.Empty;
             var keyValuePairQuery = new QueryByAttribute(entityName);
             keyValuePairQuery.ColumnSet = new ColumnSet(entityName + "id");
             keyValuePairQuery.Attributes.AddRange(attributeName);
@@ -271,7 +270,7 @@ namespace ICP_Components.Workflows
 
 
             }
-            return PrimarykeyID;
+            return Guid.Empty;
         }
 
 
@@ -345,22 +344,22 @@ namespace ICP_Components.Workflows
 
             for (int i = 0; i < cmtColl.Count; i++)
             {
-                Entity cmt_client = cmtColl[i];
+                Entity cmtMember = cmtColl[i];
                 retObj[i] = new DOD_Exchange.CMT_MEMBER();
-                if (cmt_client.Contains("icp_cmtrole"))
-                    retObj[i].ROLE_TITLE = cmt_client.FormattedValues["icp_cmtrole"];
+                if (cmtMember.Contains("icp_cmtrole"))
+                    retObj[i].ROLE_TITLE = cmtMember.FormattedValues["icp_cmtrole"];
 
-                if (cmt_client.Contains("icp_phone"))
-                    retObj[i].PHONE = (string)cmt_client["icp_phone"];
-                if (cmt_client.Contains("icp_email"))
-                    retObj[i].EMAIL = (string)cmt_client["icp_email"];
+                if (cmtMember.Contains("icp_phone"))
+                    retObj[i].PHONE = (string)cmtMember["icp_phone"];
+                if (cmtMember.Contains("icp_email"))
+                    retObj[i].EMAIL = (string)cmtMember["icp_email"];
                 // Member types are matched by display label, so renaming a label in the option set
                 // changes which name source is used. A missing type, or one matching none of these,
                 // leaves the name fields unset.
-                string memberType = cmt_client.FormattedValues.Contains("icp_membertype") ? cmt_client.FormattedValues["icp_membertype"] : null;
+                string memberType = cmtMember.FormattedValues.Contains("icp_membertype") ? cmtMember.FormattedValues["icp_membertype"] : null;
                 if (memberType == "FCMT User")
                 {
-                    Entity operator_Ent = service.Retrieve("systemuser", ((EntityReference)cmt_client["icp_employee"]).Id, new ColumnSet("firstname", "lastname"));
+                    Entity operator_Ent = service.Retrieve("systemuser", ((EntityReference)cmtMember["icp_employee"]).Id, new ColumnSet("firstname", "lastname"));
                     if (operator_Ent.Contains("firstname"))
                         retObj[i].FIRST_NAME = (string)operator_Ent["firstname"];
 
@@ -369,7 +368,7 @@ namespace ICP_Components.Workflows
                 }
                 if (memberType == "Case Contact")
                 {
-                    Entity casecontactEnt = service.Retrieve("contact", ((EntityReference)cmt_client["icp_casecontact"]).Id, new ColumnSet("firstname", "lastname"));
+                    Entity casecontactEnt = service.Retrieve("contact", ((EntityReference)cmtMember["icp_casecontact"]).Id, new ColumnSet("firstname", "lastname"));
                     if (casecontactEnt.Contains("firstname"))
                         retObj[i].FIRST_NAME = (string)casecontactEnt["firstname"];
 
@@ -378,7 +377,7 @@ namespace ICP_Components.Workflows
                 }
                 if (memberType == "POC")
                 {
-                    Entity pocEnt = service.Retrieve("va_poc", ((EntityReference)cmt_client["icp_poc"]).Id, new ColumnSet("va_firstname", "va_lastname"));
+                    Entity pocEnt = service.Retrieve("va_poc", ((EntityReference)cmtMember["icp_poc"]).Id, new ColumnSet("va_firstname", "va_lastname"));
                     if (pocEnt.Contains("va_firstname"))
                         retObj[i].FIRST_NAME = (string)pocEnt["va_firstname"];
 
@@ -403,47 +402,47 @@ namespace ICP_Components.Workflows
         private DOD_Exchange.ICP_GOAL[] GetGoalInfo(Guid IcpId)
         {
 
-            QueryExpression entCmtGoal = new QueryExpression();
-            entCmtGoal.EntityName = "icp_icpgoal";
-            entCmtGoal.ColumnSet = new ColumnSet(true);
-            entCmtGoal.Criteria = new FilterExpression();
-            entCmtGoal.Criteria.AddCondition("icp_icp", ConditionOperator.Equal, IcpId);
+            QueryExpression goalQuery = new QueryExpression();
+            goalQuery.EntityName = "icp_icpgoal";
+            goalQuery.ColumnSet = new ColumnSet(true);
+            goalQuery.Criteria = new FilterExpression();
+            goalQuery.Criteria.AddCondition("icp_icp", ConditionOperator.Equal, IcpId);
 
-            entCmtGoal.Criteria.AddCondition("icp_vaordodindicator", ConditionOperator.Equal, 802460000);
-            DataCollection<Entity> goalColl = service.RetrieveMultiple(entCmtGoal).Entities;
+            goalQuery.Criteria.AddCondition("icp_vaordodindicator", ConditionOperator.Equal, 802460000);
+            DataCollection<Entity> goalColl = service.RetrieveMultiple(goalQuery).Entities;
 
 
             ICP_GOAL[] retObj = new DOD_Exchange.ICP_GOAL[goalColl.Count];
             for (int n_goals = 0; n_goals < goalColl.Count; n_goals++)
             {
-                Entity cmt_goal = goalColl[n_goals];
+                Entity goal = goalColl[n_goals];
                 retObj[n_goals] = new DOD_Exchange.ICP_GOAL();
-                retObj[n_goals].NAME = (string)cmt_goal["icp_name"];
+                retObj[n_goals].NAME = (string)goal["icp_name"];
                 // A missing domain is sent as an empty string, while a missing category is sent as
                 // null.
-                retObj[n_goals].DOMAIN = cmt_goal.Contains("icp_icpdomain") ? ((EntityReference)cmt_goal["icp_icpdomain"]).Name : "";
-                retObj[n_goals].CATEGORY = (cmt_goal.Contains("icp_icpcategory") ? ((EntityReference)cmt_goal["icp_icpcategory"]).Name : null);
+                retObj[n_goals].DOMAIN = goal.Contains("icp_icpdomain") ? ((EntityReference)goal["icp_icpdomain"]).Name : "";
+                retObj[n_goals].CATEGORY = (goal.Contains("icp_icpcategory") ? ((EntityReference)goal["icp_icpcategory"]).Name : null);
 
-                if (cmt_goal.Contains("icp_targetdate"))
-                    retObj[n_goals].TARGET_DATE = Convert.ToDateTime(cmt_goal["icp_targetdate"]).ToString("yyyy-MM-dd");
-                if (cmt_goal.Contains("icp_status"))
-                    retObj[n_goals].GOAL_STATUS = cmt_goal.FormattedValues["icp_status"];
-                if (cmt_goal.Contains("icp_identifieddate"))
-                    retObj[n_goals].IDENTIFIED_DATE = Convert.ToDateTime(cmt_goal["icp_identifieddate"]).ToString("yyyy-MM-dd");
-                if (cmt_goal.Contains("icp_outcome"))
-                    retObj[n_goals].GOAL_OUTCOME = cmt_goal.FormattedValues["icp_outcome"];
-                if (cmt_goal.Contains("createdon"))
-                    retObj[n_goals].CREATED_ON = Convert.ToDateTime(cmt_goal["createdon"]).ToString("yyyy-MM-dd");
-                if (cmt_goal.Contains("modifiedon"))
-                    retObj[n_goals].MODIFIED_ON = Convert.ToDateTime(cmt_goal["modifiedon"]).ToString("yyyy-MM-dd");
-                if (cmt_goal.Contains("icp_responsiblecontacttype"))
-                    retObj[n_goals].RESPONSIBLE_CONTACT = cmt_goal.FormattedValues["icp_responsiblecontacttype"];
+                if (goal.Contains("icp_targetdate"))
+                    retObj[n_goals].TARGET_DATE = Convert.ToDateTime(goal["icp_targetdate"]).ToString("yyyy-MM-dd");
+                if (goal.Contains("icp_status"))
+                    retObj[n_goals].GOAL_STATUS = goal.FormattedValues["icp_status"];
+                if (goal.Contains("icp_identifieddate"))
+                    retObj[n_goals].IDENTIFIED_DATE = Convert.ToDateTime(goal["icp_identifieddate"]).ToString("yyyy-MM-dd");
+                if (goal.Contains("icp_outcome"))
+                    retObj[n_goals].GOAL_OUTCOME = goal.FormattedValues["icp_outcome"];
+                if (goal.Contains("createdon"))
+                    retObj[n_goals].CREATED_ON = Convert.ToDateTime(goal["createdon"]).ToString("yyyy-MM-dd");
+                if (goal.Contains("modifiedon"))
+                    retObj[n_goals].MODIFIED_ON = Convert.ToDateTime(goal["modifiedon"]).ToString("yyyy-MM-dd");
+                if (goal.Contains("icp_responsiblecontacttype"))
+                    retObj[n_goals].RESPONSIBLE_CONTACT = goal.FormattedValues["icp_responsiblecontacttype"];
 
                 var summaryNoteQuery = new QueryExpression();
                 summaryNoteQuery.EntityName = "va_summarynote";
                 summaryNoteQuery.ColumnSet = new ColumnSet(true);
                 summaryNoteQuery.Criteria = new FilterExpression();
-                summaryNoteQuery.Criteria.AddCondition("icp_icpgoal", ConditionOperator.Equal, cmt_goal.Id);
+                summaryNoteQuery.Criteria.AddCondition("icp_icpgoal", ConditionOperator.Equal, goal.Id);
                 var summaryNotes = service.RetrieveMultiple(summaryNoteQuery).Entities;
 
                 var goalNotes = new DOD_Exchange.ICP_NOTE[summaryNotes.Count];
@@ -471,7 +470,7 @@ namespace ICP_Components.Workflows
                 icpActivityQuery.Criteria = new FilterExpression();
                 // Activities are tied to the goal through this lookup, and only rows with the same
                 // indicator value as the goals are included.
-                icpActivityQuery.Criteria.AddCondition("icp_icpactivitiesid", ConditionOperator.Equal, cmt_goal.Id);
+                icpActivityQuery.Criteria.AddCondition("icp_icpactivitiesid", ConditionOperator.Equal, goal.Id);
 
                 icpActivityQuery.Criteria.AddCondition("icp_vaordodindicator", ConditionOperator.Equal, 802460000);
 
@@ -501,7 +500,7 @@ namespace ICP_Components.Workflows
                     // When an activity has both a case contact and an employee, the employee name
                     // overwrites the contact name.
                     if (icpActInfo.Contains("icp_fcmtemployee"))
-                        goalActivity[i].RESPONSIBLE_CONTACT = (string)((EntityReference)icpActInfo["icp_fcmtemployee"]).Name;
+                        goalActivity[i].RESPONSIBLE_CONTACT = ((EntityReference)icpActInfo["icp_fcmtemployee"]).Name;
 
                 }
 
